@@ -242,15 +242,14 @@ namespace OptionXML
 			}
 			try
 			{
-				// The original is removed before the move because File.Move throws when the
-				// destination exists. Deleting a file that does not exist raises no error, so a
-				// first save also passes.
-				File.Delete(_strFilePath);
+				// The temp file replaces the original in one move, so a failed move leaves the
+				// original in place. A first save, with no original yet, also passes.
+				File.Move(strTmpPath, _strFilePath, true);
 			}
 			catch(UnauthorizedAccessException e0)
 			{
 				_strErrorMsg = e0.Message;
-				// If the original cannot be removed, the temp copy is deleted so it does not block
+				// If the temp copy cannot be moved in place, it is deleted so it does not block
 				// later saves.
 				File.Delete(strTmpPath);
 				logging.Error(cstrClassNameOptionXml,
@@ -267,7 +266,6 @@ namespace OptionXML
 									 cstrFatalIoException, e);
 				return false;
 			}
-			File.Move(strTmpPath, _strFilePath);
 			return true;
 		}
 
