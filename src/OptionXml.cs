@@ -277,7 +277,7 @@ namespace OptionXML
 			_strErrorMsg = string.Empty;
 			strValue     = string.Empty;
 
-			XmlDocument	xmlDoc = new XmlDocument();
+			XmlDocument	xmlDoc;
 
 
 			if (FileLoad(out xmlDoc) == false)
@@ -327,7 +327,7 @@ namespace OptionXML
 		{
 			_strErrorMsg = string.Empty;
 
-			XmlDocument xmlDoc = new XmlDocument();
+			XmlDocument xmlDoc;
 
 
 			if (FileLoad(out xmlDoc) == false)
