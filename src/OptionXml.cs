@@ -24,7 +24,7 @@ namespace OptionXML
         private const string            cstrInfoMethodStart					= "Method_Start";               // ログ用(Method処理開始)
         private const string            cstrInfoMethodEnd					= "Method_End";                 // ログ用(Method処理終了)
         private const string            cstrErrorInvalidValuestrFilePath    = "_strFilePath invalid value"; // ログ用(Method内Check)
-        private const string			cstrErrorTooLongFileName				= "filePath too Long";			// ログ用(Method内Check)
+        private const string			cstrErrorTooLongFileName			= "filePath too Long";			// ログ用(Method内Check)
         private const string			cstrErrorOverRetryTmpFileCreate		= "TmpFile Create over count";	// ログ用(Method内Check)
 		private const string			cstrErrorFailedLoadFile				= "File.Load failed";			// ログ用(Method内Check)
 		private const string			cstrErrorNullXnode					= "Xnode is null";				// ログ用(Method内Check)
